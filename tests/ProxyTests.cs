@@ -29,8 +29,8 @@ public class ProxyTests
         };
         using (Process host = Process.Start(start))
         {
-            string error = host.StandardError.ReadToEndAsync().Result;
-            string output = host.StandardOutput.ReadToEnd() + error;
+            var error = host.StandardError.ReadToEndAsync();
+            string output = host.StandardOutput.ReadToEnd() + error.Result;
             host.WaitForExit();
             return (host.ExitCode, output.Replace("\r", ""));
         }
