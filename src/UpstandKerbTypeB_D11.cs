@@ -15,8 +15,8 @@ namespace Subassembly
 		
         /// <summary>
         /// Runs once per AppDomain before first use. Regeneration happens when the proxy DLL is
-        /// missing or older than the template; if the DLL exists but the template does not, nothing
-        /// is loaded and every forwarding method will fail.
+        /// missing or older than the template; if the DLL exists but the template does not, the
+        /// existing DLL is loaded.
         /// </summary>
         static UpstandKerbTypeB_D11()
         {
@@ -43,7 +43,8 @@ namespace Subassembly
                 }
                 else
                 {
-                    return; // Template doesn't exist, neither do we want to update the proxy dll.
+                    // Template doesn't exist, neither do we want to update the proxy dll: the
+                    // existing one is loaded below.
 
                 }
             }

@@ -55,20 +55,18 @@ public class ProxyTests
 
         File.SetLastWriteTime(Template, built.AddHours(1));
         Assert.Equal((0, Calls.Replace("\nDraw ", "\nDrawn ")), RunHost());
+
+        File.Delete(Template);
+        Assert.Equal((0, Calls.Replace("\nDraw ", "\nDrawn ")), RunHost());
     }
 
     [Fact]
-    public void MissingOrBrokenTemplateFails()
+    public void BrokenTemplateFails()
     {
         RunHost();
-        File.Delete(Template);
-        (int exitCode, string output) = RunHost();
-        Assert.NotEqual(0, exitCode);
-        Assert.DoesNotContain(GeneratedFrom, output);
-
         File.WriteAllText(Template, "not C#");
         File.SetLastWriteTime(Template, File.GetLastWriteTime(ProxyDll).AddHours(1));
-        (exitCode, output) = RunHost();
+        (int exitCode, string output) = RunHost();
         Assert.NotEqual(0, exitCode);
         Assert.Contains("Failed to compile assembly from source!", output);
         Assert.False(File.Exists(ProxyDll));
