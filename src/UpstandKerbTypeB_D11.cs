@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 
@@ -104,7 +105,7 @@ namespace Subassembly
             {
                 System.CodeDom.Compiler.CompilerResults cr = provider.CompileAssemblyFromSource(cp, sourceCodes);
                 if (cr.Errors.HasErrors)
-                    throw new ApplicationException("Failed to compile assembly from source!" + cr.Errors.ToString());
+                    throw new ApplicationException("Failed to compile assembly from source!" + Environment.NewLine + string.Join(Environment.NewLine, cr.Errors.Cast<object>()));
             }
         }
 
