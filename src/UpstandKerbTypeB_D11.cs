@@ -77,8 +77,7 @@ namespace Subassembly
 
         private static void InitializeMethods(string dllFile)
         {
-            // Any load or reflection failure is swallowed, leaving the fields null; callers then
-            // fail only when a forwarding method is invoked.
+            // Any load or reflection failure is thrown on with its cause, as a compile error is.
             try
             {
                 System.Reflection.Assembly asm = Assembly.LoadFrom(dllFile);
@@ -91,8 +90,9 @@ namespace Subassembly
                 _GetOutputParametersMethod = t.GetMethod("GetOutputParameters");
                 _subassemblyProxy = Activator.CreateInstance(t);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                throw new ApplicationException("Failed to load proxy assembly!", ex);
             }
         }
 
